@@ -1,0 +1,15 @@
+/*
+ * Pushes this object's Rigidbody once along z with force 50 at start.
+ */
+using UnityEngine;
+
+public class CoinKicker : MonoBehaviour {
+
+	
+	void Start ()
+	{
+		Rigidbody cMaterial = GetComponent<Rigidbody>();
+		
+		cMaterial.AddForce(0,0,50);
+	}
+}
