@@ -11,6 +11,7 @@ public class JustDrive : MonoBehaviour {
 	
 	private void OnCollisionEnter (Collision collision) {
 		if (collision.collider.CompareTag ("Car")) {
+			FindObjectOfType<CoinsExplosion>().TriggerCoins();
 		}
 
 	}

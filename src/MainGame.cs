@@ -116,6 +116,9 @@ public class MainGame : MonoBehaviour {
 	#region COINS
 	void OnCoinsBonus(string coins) {
 		int coinsBonus = int.Parse(coins);
+		this.coins += coinsBonus;
+		Constants.GiveMoney(coinsBonus);
+		UpdateCoins();
 	}
 
 	/** schedules a notification to be pushed with the given delay, 
@@ -337,7 +340,7 @@ public class MainGame : MonoBehaviour {
 		}
 
 		if (origFixedDeltaTime < 0) {
-			origFixedDeltaTime = Time.deltaTime;
+			origFixedDeltaTime = Time.fixedDeltaTime;
 		}
 
 	}
@@ -345,6 +348,7 @@ public class MainGame : MonoBehaviour {
 	void ProcessAuthentication (bool success) {
 		if (success) {
 			Debug.Log ("Authenticated, checking achievements");
+			Social.LoadAchievements (ProcessLoadedAchievements);
 		}
 		else {
 			Debug.Log ("Failed to authenticate");
