@@ -102,6 +102,8 @@ public class JobTests : GameTest
         float z = PlayerPosition().z;
         Do("wait 30");
         Assert.True(PlayerPosition().z > z + 10f);
+        // Signed in again, the game loads the achievement the first run reported.
+        Assert.Contains("Got 1 achievements", output.ToString());
     }
 
     [Fact]
