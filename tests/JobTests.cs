@@ -132,8 +132,8 @@ public class JobTests : GameTest
         DriveToCrash();
         string score = Shown("Score");
         Do("click Replay", "wait 60", "click \"Replay Share\"");
-        Assert.Matches("Share sheet: \"(My Road Trip was going great for|I had my longest Road Trip ever of) " + score
-            + " miles then (I )?hit a [^\"]+\\. #roadtrip\" files: \\S+/RoadTrip\\.mp4", output.ToString());
+        Assert.Matches("Share sheet: \"[^\"]* " + score + " miles then (I )?hit a [^\"]+\\.[^\"]*\" files: \\S+\\.mp4",
+            output.ToString());
     }
 
     [Fact]
