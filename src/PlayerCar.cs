@@ -278,7 +278,7 @@ public class PlayerCar : Car {
             }
         }
 
-        if (crashed) {
+        if (crashed && frontLeft != null) {
             WheelHit hit = new WheelHit();
             frontLeft.GetGroundHit(out hit);
 

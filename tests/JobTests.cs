@@ -71,12 +71,15 @@ public class JobTests : GameTest
     }
 
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void CrashEndsTheRunAndShowsTheButtons(bool hundredCoins)
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void CrashEndsTheRunAndShowsTheButtons(bool hundredCoins, bool noFrontWheels)
     {
         StartRoad(5);
         if (hundredCoins) Do("wait 1", "send \"Main Game\" OnCoinsBonus 100");
+        // A car without front wheel colliders, which the crash allows.
+        if (noFrontWheels) GameObject.Find("Player").GetComponent<PlayerCar>().frontLeft = null;
         DriveToCrash();
         string score = Shown("Score");
         Do("wait 120");
