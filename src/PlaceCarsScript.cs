@@ -18,7 +18,7 @@ public class PlaceCarsScript : MonoBehaviour
 		if (!initialized)
 		{
 			float width = GetComponent<Renderer>().bounds.size.x / 2f;
-			float x = gameObject.transform.position.x;
+			float x = gameObject.transform.localPosition.x;
 			
 			if (rotate)
 			{

@@ -126,6 +126,22 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void ParkedCarsStandBesideTheirSpawnerWhereverItsTileIs()
+    {
+        StartRoad(31);
+        Do("wait 1");
+        var tile = new GameObject("Tile");
+        tile.transform.position = new Vector3(100f, 0f, 50f);
+        GameObject parking = Prefabs.Shape("Parking", tile, new Vector3(-2.5f, 0f, 0f), new Vector3(3f, 0.05f, 12f));
+        parking.AddComponent<PlaceCarsScript>().carChance = 1f;
+
+        Do("wait 1");
+        NonPlayerCar[] parked = tile.GetComponentsInChildren<NonPlayerCar>();
+        Assert.Equal(3, parked.Length);
+        foreach (NonPlayerCar car in parked) Assert.InRange(car.transform.position.x, 80f, 100f);
+    }
+
+    [Fact]
     public void RouteStaysInLanesZeroToFive()
     {
         UnityEngine.Random.InitState(26);
