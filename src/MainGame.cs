@@ -1259,6 +1259,7 @@ public class MainGame : MonoBehaviour {
 			Advertisement.Show("rewardedVideo", options);
 		} else {
 			print ("Ad not ready.");
+			Time.timeScale = 1f;
 		}
 	}
 	
@@ -1271,9 +1272,11 @@ public class MainGame : MonoBehaviour {
 			break;
 		case ShowResult.Skipped:
 			Debug.Log ("The ad was skipped before reaching the end.");
+			Time.timeScale = 1f;
 			break;
 		case ShowResult.Failed:
 			Debug.LogError ("The ad failed to be shown.");
+			Time.timeScale = 1f;
 			break;
 		}
 	}
