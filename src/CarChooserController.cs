@@ -53,6 +53,7 @@ public class CarChooserController : MonoBehaviour
     private int currentCar;
 
     private bool supportsTouch = true;
+    private bool carChosen;
 
     // Start is called before the first frame update
     void Start()
@@ -340,8 +341,9 @@ public class CarChooserController : MonoBehaviour
 
     public void ChooseCar()
     {
-        if (Constants.IsCarUnlocked(Constants.CAR_PREFAB_NAMES[currentCar]))
+        if (!carChosen && Constants.IsCarUnlocked(Constants.CAR_PREFAB_NAMES[currentCar]))
         {
+            carChosen = true;
             GameObject selectedCar = cars[currentCar];
 
             AudioSource audioSource = selectedCar.AddComponent<AudioSource>();
