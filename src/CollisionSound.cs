@@ -45,7 +45,7 @@ public class CollisionSound : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (onlyPlayWhenNormalGameTime && Time.timeScale == 1.0f)
+        if (!onlyPlayWhenNormalGameTime || Time.timeScale == 1.0f)
         {
             float randomChance = Random.Range(0.0f, 1.0f);
 
