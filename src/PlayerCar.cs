@@ -324,12 +324,12 @@ public class PlayerCar : Car {
             rigidbody.velocity = new Vector3(rigidbody.velocity.x, 0, velocity);
 
             float newAngleDestination = Mathf.Lerp(-turnAngle, turnAngle, (rigidbody.velocity.x + 10) / 20);
-            float newAngle = Mathf.SmoothDamp(rigidbody.rotation.y, newAngleDestination, ref yVelocity, 0.1f);
+            float newAngle = Mathf.SmoothDampAngle(rigidbody.rotation.eulerAngles.y, newAngleDestination, ref yVelocity, 0.1f);
 
             float wobbleAngleZ = 0.0f;
             float zRotateVelocity = (rigidbody.velocity.x - lastVelocity.x) / Time.fixedDeltaTime;
             wobbleAngleZ = Mathf.Lerp(-wobbleAngle, wobbleAngle, (zRotateVelocity + 90) / 180);
-            wobbleAngleZ = Mathf.SmoothDamp(rigidbody.rotation.z, wobbleAngleZ, ref wobbleVelocity, 0.25f);
+            wobbleAngleZ = Mathf.SmoothDampAngle(rigidbody.rotation.eulerAngles.z, wobbleAngleZ, ref wobbleVelocity, 0.25f);
 
             lastVelocity = rigidbody.velocity;
 

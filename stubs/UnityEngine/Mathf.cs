@@ -63,6 +63,13 @@ namespace UnityEngine
 			return length - Math.Abs(t - length);
 		}
 
+		public static float DeltaAngle(float current, float target) { return Repeat(target - current + 180f, 360f) - 180f; }
+
+		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
+		{
+			return SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime);
+		}
+
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
 		{
 			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
