@@ -27,7 +27,7 @@ public class CarUnlockScene : MonoBehaviour
 
         float carWidth = GetCarWidth(carUnlocked);
         Camera.main.orthographicSize = Mathf.Max(minCameraOrthographicSize, carWidth * 0.7f);
-        transform.position = new Vector3(transform.position.x, initCameraY + carWidth, initCameraZ - (carWidth * 2.0f));
+        transform.position = new Vector3(transform.position.x, transform.position.y + carWidth, transform.position.z - (carWidth * 2.0f));
         initCameraZ = transform.position.z;
         initCameraY = transform.position.y;
 
