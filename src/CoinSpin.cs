@@ -21,7 +21,8 @@ public class CoinSpin : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		transform.RotateAround(centerVector3, Vector3.up, rotationSpeed * Time.deltaTime);
+		if (isSpinning)
+			transform.RotateAround(centerVector3, Vector3.up, rotationSpeed * Time.deltaTime);
 	}
 
 
