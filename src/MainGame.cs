@@ -264,7 +264,7 @@ public class MainGame : MonoBehaviour {
 		highScoreMarker = Instantiate(highScorePrefab, 
 		                              new Vector3(4.5f, 0, 
 		            32.1868f * (highScore+1)),
-		            Quaternion.Euler(0f, 180f, 0f)) as GameObject;
+		            Quaternion.Euler(0f, 180f, 0f));
 		highScoreMarkerLength = highScoreMarker.GetComponent<Renderer>().bounds.size.z;
 		
 		highScoreMarker.SetActive(false);
@@ -445,7 +445,7 @@ public class MainGame : MonoBehaviour {
 								    GameObject carPrefab = GetRandomHazardPrefab();							
 								    GameObject car = Instantiate(carPrefab,
 								                                 new Vector3(),
-								                                 Quaternion.identity) as GameObject;
+								                                 Quaternion.identity);
 								
 								    RoadHazard rh = car.GetComponent<RoadHazard>();
 
@@ -490,7 +490,7 @@ public class MainGame : MonoBehaviour {
 						
 						    GameObject car = Instantiate(carPrefab,
 						                                 new Vector3(),
-						                                 Quaternion.identity) as GameObject;
+						                                 Quaternion.identity);
 						    float length = car.GetComponent<Renderer>().bounds.size.z;
 
 						    if (gameOver || !CarOnSafeRoute (lane, player.transform.position.z + 100f, carLength, length)) {
@@ -520,7 +520,7 @@ public class MainGame : MonoBehaviour {
 					    Constants.GetXPositionForLane(lane),
 					    0.025f,
 					    player.transform.position.z + 100f);
-				    GameObject coin = Instantiate(coinPrefab, position, Quaternion.identity) as GameObject;
+				    GameObject coin = Instantiate(coinPrefab, position, Quaternion.identity);
 				    CoinController cc = coin.GetComponent<CoinController>();
 				    cc.player = player;
 				    cc.mainGame = this;
@@ -920,7 +920,7 @@ public class MainGame : MonoBehaviour {
 			Vector3 pos = new Vector3(Constants.GetXPositionForLane(rs.lane),
 			                          routeMarkerPrefab.transform.position.y,
 			                          sz);
-			GameObject go = Instantiate(routeMarkerPrefab, pos, Quaternion.identity) as GameObject;
+			GameObject go = Instantiate(routeMarkerPrefab, pos, Quaternion.identity);
 			go.transform.localScale = scale;
 			
 			rs.marker = go;
@@ -1089,7 +1089,7 @@ public class MainGame : MonoBehaviour {
 	void UpdateScore() {
 		float dist = player.transform.position.z / 32.1868f;
 		
-		int roundedDist = (int) Mathf.FloorToInt(dist);
+		int roundedDist = Mathf.FloorToInt(dist);
 		
 		if (roundedDist > score) {
 			score = roundedDist;
@@ -1182,7 +1182,7 @@ public class MainGame : MonoBehaviour {
 		
 		GameObject roadTile = Instantiate(before,
 		                                  new Vector3(0, 0, startZ + 16f),
-		                                  Quaternion.identity) as GameObject;
+		                                  Quaternion.identity);
 		
 		roadMachine.PopulateWithProps(roadTile);
 		
@@ -1237,7 +1237,7 @@ public class MainGame : MonoBehaviour {
 			
 			GameObject roadTile = Instantiate(before,
 			                                  new Vector3(0, 0, startZ - 16f),
-			                                  Quaternion.identity) as GameObject;
+			                                  Quaternion.identity);
 			
 			TileHolder th = roadTile.GetComponent<TileHolder>();
 			if (th == null)

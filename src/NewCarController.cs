@@ -53,7 +53,7 @@ public class NewCarController : MonoBehaviour {
 		// Fit to size
 		if(voxelFont.GetMaxLineLength() > maxNonScaledCharsInline) {
 			int numCharsTooBig = voxelFont.GetMaxLineLength() - maxNonScaledCharsInline;
-			carNameHolder.transform.localScale *= 1f - ((float)numCharsTooBig / 10f);
+			carNameHolder.transform.localScale *= 1f - (numCharsTooBig / 10f);
 		}
 
 		CarsLoader.RemoveUnecessaryComponents (carUnlocked);

@@ -33,7 +33,7 @@ public class PlaceCarsScript : MonoBehaviour
 			{
 				GameObject model = MainGame.GetRandomCarPrefab ();
 				
-				GameObject instance = Instantiate(model, new Vector3(), Quaternion.identity) as GameObject;
+				GameObject instance = Instantiate(model, new Vector3(), Quaternion.identity);
 				NonPlayerCar npi = instance.GetComponent<NonPlayerCar>();
 				
 				instance.transform.parent = gameObject.transform.parent.gameObject.transform;

@@ -285,7 +285,7 @@ public class PlayerCar : Car {
             if (squealMode != SQUEAL_ON && hit.sidewaysSlip > 0.8f) {
                 squealMode = SQUEAL_ON;
                 squeal.Play();
-                currentSkid = (GameObject)Instantiate(skidPrefab);
+                currentSkid = Instantiate(skidPrefab);
                 oldSkids.AddLast(currentSkid);
 
             } else if (squealMode == SQUEAL_ON && hit.sidewaysSlip < 0.8f) {
@@ -645,7 +645,7 @@ public class PlayerCar : Car {
         if (!skidding && !crashed) {
             squealMode = SQUEAL_ON;
             squeal.Play();
-            currentSkid = (GameObject)Instantiate(skidPrefab);
+            currentSkid = Instantiate(skidPrefab);
             oldSkids.AddLast(currentSkid);
             skidding = true;
 
@@ -828,7 +828,7 @@ public class PlayerCar : Car {
         // (Shouldn't have multiple colliders on the same object, that is really weird design)
         BoxCollider[] newColliders = newCar.GetComponents<BoxCollider>();
         foreach (BoxCollider collider in newColliders) {
-            var newCollider = gameObject.AddComponent<BoxCollider>() as BoxCollider;
+            var newCollider = gameObject.AddComponent<BoxCollider>();
             newCollider.center = collider.center;
             newCollider.size = collider.size;
             newCollider.isTrigger = collider.isTrigger;
@@ -952,7 +952,7 @@ public class PlayerCar : Car {
 
         for (int i = 1; i <= 30; i++) { // 30 frames, each contributing a part of the rigidbody velocity
             yield return null;
-            Vector3 vel = ((float)i / 30.0f) * velocity;
+            Vector3 vel = (i / 30.0f) * velocity;
 
             foreach (Rigidbody body in bodies) {
                 if (body != null) {

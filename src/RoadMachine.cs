@@ -412,7 +412,7 @@ public class RoadMachine {
 			
 			if(prop != null) {
 				// Transform or move the prop
-				GameObject propInstance = (GameObject) GameObject.Instantiate(prop);
+				GameObject propInstance = GameObject.Instantiate(prop);
 				
 				// Colliders on scenery are turned off, so props can't be hit.
 				Collider collider = propInstance.GetComponent<Collider>();
@@ -457,7 +457,7 @@ public class RoadMachine {
 				
 				// Each cloud is instantiated at the origin and positioned locally after parenting,
 				// so pos is measured from the tile.
-				GameObject newObj = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(cloudPrefab), Vector3.zero, Quaternion.Euler(0, 0, 0));
+				GameObject newObj = GameObject.Instantiate(Resources.Load<GameObject>(cloudPrefab), Vector3.zero, Quaternion.Euler(0, 0, 0));
 				newObj.transform.parent = parent.transform;
 				newObj.transform.localPosition = pos;
 			}
