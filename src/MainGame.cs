@@ -827,12 +827,10 @@ public class MainGame : MonoBehaviour {
 		hazardX = hazardRear + Constants.DEFAULT_LANE_VELOCITIES[lane] * t0;
 		
 		float playerRear = player.transform.position.z - playerLength / 2f;
-		float collider = pos;
-		
-		float t1 = (collider - playerRear) / playerCar.velocity;
+		float t1 = (pos - playerRear) / playerCar.velocity;
 		
 		// Find future position of car position
-		playerX = collider + Constants.DEFAULT_LANE_VELOCITIES[lane] * t1;
+		playerX = pos + Constants.DEFAULT_LANE_VELOCITIES[lane] * t1;
 
 		return RangeOnSafeRoute(lane, hazardX, playerX);
 	}
@@ -1032,7 +1030,6 @@ public class MainGame : MonoBehaviour {
 		// To prevent it from messing up, wait until end of frame to start.
 		yield return new WaitForEndOfFrame();
 		
-		float startTime = Time.unscaledTime;
 		RectTransform rectTransform = buttonPanel.GetComponent<RectTransform>();
 		
 		float startY = rectTransform.anchoredPosition.y;
@@ -1199,7 +1196,6 @@ public class MainGame : MonoBehaviour {
 		
 		roadMachine.AddClouds(roadTile);
 		
-		TileHolder holder = roadTile.GetComponent<TileHolder>();
 		Collider[] colliders = roadTile.GetComponentsInChildren<Collider>();
 		foreach (Collider collider in colliders) {
 			collider.enabled = false;

@@ -846,7 +846,6 @@ public class PlayerCar : Car {
         while (newCar.transform.childCount > 0 && _i < limit) {
             // Loop only 10 times, or until there are no children left on the car transform
             Transform moving = newCar.transform.GetChild(0);
-            Vector3 originalPosition = moving.localPosition;
             moving.parent = transform;
             _i = _i + 1;
         }
@@ -1233,7 +1232,6 @@ public class PlayerCar : Car {
         float duration = 0.35f;
         RawImage rawImage = replayTexture.GetComponent<RawImage>();
         Color color = rawImage.color;
-        float startAlpha = rawImage.color.a;
 
         float elapsedTime = 0f;
         bool extraFrameDone = false;
