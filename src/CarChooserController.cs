@@ -285,7 +285,7 @@ public class CarChooserController : MonoBehaviour
         MeshCollider collider = gameObject.GetComponent<MeshCollider>();
         Rigidbody body = gameObject.GetComponent<Rigidbody>();
         NonPlayerCar enemyCarScript = gameObject.GetComponent<NonPlayerCar>();
-        BoxCollider size = gameObject.GetComponent<BoxCollider>();
+        BoxCollider boxCollider = gameObject.GetComponent<BoxCollider>();
         InsideCar inside = gameObject.GetComponentInChildren<InsideCar>();
         AudioSource[] audio = gameObject.GetComponents<AudioSource>();
 
@@ -311,9 +311,9 @@ public class CarChooserController : MonoBehaviour
         }
 
         // destroy non-animating boxcolliders.
-        if (size != null)
+        if (boxCollider != null)
         {
-            Destroy(size);
+            Destroy(boxCollider);
         }
 
         // insides need no transition

@@ -251,7 +251,7 @@ public class CarChooserScript : MonoBehaviour
         MeshCollider collider = gameObject.GetComponent<MeshCollider>();
         Rigidbody body = gameObject.GetComponent<Rigidbody>();
         NonPlayerCar enemyCarScript = gameObject.GetComponent<NonPlayerCar>();
-        BoxCollider size = gameObject.GetComponent<BoxCollider>();
+        BoxCollider boxCollider = gameObject.GetComponent<BoxCollider>();
         AudioSource[] audio = gameObject.GetComponents<AudioSource>();
 
         if (enemyCarScript != null)
@@ -275,9 +275,9 @@ public class CarChooserScript : MonoBehaviour
         }
 
         // destroy non-animating boxcolliders.
-        if (size != null)
+        if (boxCollider != null)
         {
-            Destroy(size);
+            Destroy(boxCollider);
         }
         if (audio.Length > 0)
         {

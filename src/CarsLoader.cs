@@ -101,10 +101,10 @@ public class CarsLoader : MonoBehaviour
         for (int i = 0; i < cars.Length; i++)
         {
             Vector3 xPos;
-            Vector3 yPos;
+            Vector3 zPos;
 
             float totalXOffset = 0.0f;
-            float totalYOffset = 0.0f;
+            float totalZOffset = 0.0f;
 
             if (i > 0)
             {
@@ -116,15 +116,15 @@ public class CarsLoader : MonoBehaviour
 
                 if (xPosOfThisCar > 2)
                 {
-                    totalYOffset = carSizes[i] * (1 / 4.0f);
+                    totalZOffset = carSizes[i] * (1 / 4.0f);
                 }
             }
 
             xPos = new Vector3(totalXOffset, 0, 0);
             cars[i].transform.position += xPos;
 
-            yPos = new Vector3(0, 0, totalYOffset);
-            cars[i].transform.position += yPos;
+            zPos = new Vector3(0, 0, totalZOffset);
+            cars[i].transform.position += zPos;
 
             carXPositions[i] = totalXOffset;
         }

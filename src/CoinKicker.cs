@@ -8,8 +8,8 @@ public class CoinKicker : MonoBehaviour {
 	
 	void Start ()
 	{
-		Rigidbody cMaterial = GetComponent<Rigidbody>();
+		Rigidbody body = GetComponent<Rigidbody>();
 		
-		cMaterial.AddForce(0,0,50);
+		body.AddForce(0,0,50);
 	}
 }

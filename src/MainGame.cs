@@ -213,10 +213,10 @@ public class MainGame : MonoBehaviour {
 		// The higher this is, the more common the prefab is.
 		float totalHazardFreq = 0f;
 		hazardProbs = new List<CarProbability>();
-		foreach (GameObject carPrefab in Constants.hazardPrefabs) {
-			RoadHazard npc = carPrefab.GetComponent<RoadHazard>();
-			totalHazardFreq += npc.frequency;
-			hazardProbs.Add(new CarProbability(carPrefab, npc.frequency));
+		foreach (GameObject hazardPrefab in Constants.hazardPrefabs) {
+			RoadHazard hazard = hazardPrefab.GetComponent<RoadHazard>();
+			totalHazardFreq += hazard.frequency;
+			hazardProbs.Add(new CarProbability(hazardPrefab, hazard.frequency));
 		}
 
 		float cumulativeTotal = 0f;
@@ -641,21 +641,21 @@ public class MainGame : MonoBehaviour {
 					float min = tileZ - roadTilePrefab.transform.localScale.z / 2f;
 					float max = tileZ + roadTilePrefab.transform.localScale.z / 2f;
 					
-					bool yes = min < minPlayerZ || max > maxPlayerZ;
+					bool enableRoad = min < minPlayerZ || max > maxPlayerZ;
 					
 					Collider[] allColliders = roadTile.GetComponentsInChildren<Collider>();
 					
-					foreach (Collider createdCollider in allColliders) {
-						if ("Road".Equals(createdCollider.gameObject.name)) {
-							createdCollider.enabled = yes;
+					foreach (Collider tileCollider in allColliders) {
+						if ("Road".Equals(tileCollider.gameObject.name)) {
+							tileCollider.enabled = enableRoad;
 						}
 						else {
-							createdCollider.enabled = true;
+							tileCollider.enabled = true;
 						}
 					}
 					
-					Rigidbody[] everyBody = roadTile.GetComponentsInChildren<Rigidbody>();
-					foreach (Rigidbody rb in everyBody) {
+					Rigidbody[] bodies = roadTile.GetComponentsInChildren<Rigidbody>();
+					foreach (Rigidbody rb in bodies) {
 						rb.isKinematic = false;
 					}
 				}
@@ -672,8 +672,8 @@ public class MainGame : MonoBehaviour {
 				if (gameOver) {
 					Collider[] allColliders = roadTile.GetComponentsInChildren<Collider>();
 					
-					foreach (Collider createdCollider in allColliders) {
-						createdCollider.enabled = true;
+					foreach (Collider tileCollider in allColliders) {
+						tileCollider.enabled = true;
 					}
 				}
 			}
@@ -815,7 +815,7 @@ public class MainGame : MonoBehaviour {
 		// Compute the position we estimate the hazard will be when the player is
 		// at the given position.
 		
-		float hazardX, playerX;
+		float rearZ, frontZ;
 		
 		float playerFront = player.transform.position.z + playerLength / 2f;
 		float hazardRear = pos - hazardLength;
@@ -824,22 +824,22 @@ public class MainGame : MonoBehaviour {
 		float t0 = (hazardRear - playerFront) / playerCar.velocity;
 		
 		// Find future position of rear of collider.
-		hazardX = hazardRear + Constants.DEFAULT_LANE_VELOCITIES[lane] * t0;
+		rearZ = hazardRear + Constants.DEFAULT_LANE_VELOCITIES[lane] * t0;
 		
 		float playerRear = player.transform.position.z - playerLength / 2f;
 		float t1 = (pos - playerRear) / playerCar.velocity;
 		
 		// Find future position of car position
-		playerX = pos + Constants.DEFAULT_LANE_VELOCITIES[lane] * t1;
+		frontZ = pos + Constants.DEFAULT_LANE_VELOCITIES[lane] * t1;
 
-		return RangeOnSafeRoute(lane, hazardX, playerX);
+		return RangeOnSafeRoute(lane, rearZ, frontZ);
 	}
 
 	bool CarOnSafeRoute(int lane, float pos, float playerLength, float carLength) {
 		
 		// Compute the position we estimate the hazard will be when the player is
 		// at the given position.
-		float carX, playerX;
+		float rearZ, frontZ;
 		
 		float playerFront = player.transform.position.z + playerLength / 2f;
 		float carRear = pos - carLength / 2f;
@@ -849,7 +849,7 @@ public class MainGame : MonoBehaviour {
 			(playerCar.velocity - Constants.DEFAULT_LANE_VELOCITIES[lane]);
 
 		// Find future position of rear of collider.
-		carX = carRear + Constants.DEFAULT_LANE_VELOCITIES[lane] * t0;
+		rearZ = carRear + Constants.DEFAULT_LANE_VELOCITIES[lane] * t0;
 
 		float playerRear = player.transform.position.z - playerLength / 2f;
 		float carFront = pos + carLength / 2f;
@@ -858,9 +858,9 @@ public class MainGame : MonoBehaviour {
 			(playerCar.velocity - Constants.DEFAULT_LANE_VELOCITIES[lane]);
 		
 		// Find future position of front of collider.
-		playerX = carFront + Constants.DEFAULT_LANE_VELOCITIES[lane] * t1;
+		frontZ = carFront + Constants.DEFAULT_LANE_VELOCITIES[lane] * t1;
 		
-		return RangeOnSafeRoute(lane, carX, playerX);
+		return RangeOnSafeRoute(lane, rearZ, frontZ);
 	}
 
 	bool RangeOnSafeRoute(int lane, float z1, float z2) {
@@ -1175,9 +1175,9 @@ public class MainGame : MonoBehaviour {
 		}
 		
 		TileObject to = roadMachine.NextTile();
-		GameObject before = to.gameObject;
+		GameObject tilePrefab = to.gameObject;
 		
-		GameObject roadTile = Instantiate(before,
+		GameObject roadTile = Instantiate(tilePrefab,
 		                                  new Vector3(0, 0, startZ + 16f),
 		                                  Quaternion.identity);
 		
@@ -1212,7 +1212,7 @@ public class MainGame : MonoBehaviour {
 			
 			float startZ = node.Value.transform.position.z;
 
-			GameObject before;
+			GameObject tilePrefab;
 			string tileName;
 			bool alwaysShow = false;
 			if (stack.Count > 0) {
@@ -1220,18 +1220,18 @@ public class MainGame : MonoBehaviour {
 				stack.RemoveAt(stack.Count - 1);
 				TileObject to = roadMachine.PreviousTile(tileName);
 
-				before = to.gameObject;
+				tilePrefab = to.gameObject;
 				alwaysShow = to.alwaysShow;
 			}
 			else {
 				TileObject to = roadMachine.NextTile();
 				tileName = to.tileName;
 
-				before = to.gameObject;
+				tilePrefab = to.gameObject;
 				alwaysShow = to.alwaysShow;
 			}
 			
-			GameObject roadTile = Instantiate(before,
+			GameObject roadTile = Instantiate(tilePrefab,
 			                                  new Vector3(0, 0, startZ - 16f),
 			                                  Quaternion.identity);
 			
@@ -1323,25 +1323,25 @@ public class MainGame : MonoBehaviour {
 		GameObject tile2 = first.Value;
 		GameObject tile3 = first.Next.Value;
 
-		bool b;
+		bool dark;
 
 		if (gameOver) {
 			string tileName = GetCurrentTile();
 			
 			if (!tileName.Contains("Tunnel")) {
-				b = false;
+				dark = false;
 			}
 			else {
-				b = true;
+				dark = true;
 			}
 		}
 		else {
-			b = tile2.CompareTag("Dark") && tile3.CompareTag("Dark"); 
+			dark = tile2.CompareTag("Dark") && tile3.CompareTag("Dark"); 
 		}
 
-		if (b != this.isDark) {
-			StartCoroutine(ChangeLights(b));
-			this.isDark = b;
+		if (dark != this.isDark) {
+			StartCoroutine(ChangeLights(dark));
+			this.isDark = dark;
 		}
 
 		bool fog = tile2.CompareTag("Fog") && tile3.CompareTag("Fog");

@@ -836,18 +836,18 @@ public class PlayerCar : Car {
 
         // Go through the car off the bat, fix stuff so it doesn't shake
         int limit = 10; // 10 iterations
-        int _i = 0;
+        int i = 0;
 
-        for (; _i < transform.childCount; _i++) {
-            Destroy(transform.GetChild(_i).gameObject);
+        for (; i < transform.childCount; i++) {
+            Destroy(transform.GetChild(i).gameObject);
         }
-        _i = 0; // need it defined for next loop too
+        i = 0; // need it defined for next loop too
 
-        while (newCar.transform.childCount > 0 && _i < limit) {
+        while (newCar.transform.childCount > 0 && i < limit) {
             // Loop only 10 times, or until there are no children left on the car transform
             Transform moving = newCar.transform.GetChild(0);
             moving.parent = transform;
-            _i = _i + 1;
+            i = i + 1;
         }
 
         frontLeft = newCarNonPlayer.frontLeft;
@@ -880,12 +880,12 @@ public class PlayerCar : Car {
         }
 
         // Set car lean accodring to the width of the vehicle, thinner = more lean
-        float widthCenter = newCarNonPlayer.GetComponent<Renderer>().bounds.size.z;
+        float length = newCarNonPlayer.GetComponent<Renderer>().bounds.size.z;
         float width = newCarNonPlayer.GetComponent<Renderer>().bounds.size.x;
 
         // Math to find angle based on lane width!
         double ld = 1.6f;
-        double distance = widthCenter;
+        double distance = length;
         double angle = Math.PI / 3;
 
         double first = 2 * ld * Math.Sin(angle) / distance;
@@ -1109,8 +1109,8 @@ public class PlayerCar : Car {
         print("Share message: " + message);
 
         if (!Application.isEditor) {
-            byte[] array = File.ReadAllBytes(gifFilePath);
-            MobileNative.ShareImageBytes(array, message);
+            byte[] gifBytes = File.ReadAllBytes(gifFilePath);
+            MobileNative.ShareImageBytes(gifBytes, message);
         }
     }
 
