@@ -421,7 +421,7 @@ public class CarChooserController : MonoBehaviour
 
             GameObject cloud = Instantiate(
                 Resources.Load<GameObject>(prefab),
-                Vector3.zero, Quaternion.Euler(0, 0, 0));
+                Vector3.zero, Quaternion.identity);
             cloud.transform.parent = parkingTile.transform;
             cloud.transform.localPosition = position;
         }

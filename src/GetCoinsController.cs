@@ -29,7 +29,7 @@ public class GetCoinsController : MonoBehaviour
   private float startTime = -1.0f;
   private float pauseTime = 0.5f;
   private float movementAmount = 6.4f;
-  private Vector3 startPosition = new Vector3(0.0f, 0.0f, 0.0f);
+  private Vector3 startPosition = Vector3.zero;
   private float driveTime = 2.0f;
   private float amountTime = 4.0f;
   private bool done;

@@ -457,7 +457,7 @@ public class RoadMachine {
 				
 				// Each cloud is instantiated at the origin and positioned locally after parenting,
 				// so pos is measured from the tile.
-				GameObject newObj = GameObject.Instantiate(Resources.Load<GameObject>(cloudPrefab), Vector3.zero, Quaternion.Euler(0, 0, 0));
+				GameObject newObj = GameObject.Instantiate(Resources.Load<GameObject>(cloudPrefab), Vector3.zero, Quaternion.identity);
 				newObj.transform.parent = parent.transform;
 				newObj.transform.localPosition = pos;
 			}

@@ -138,7 +138,7 @@ public class VoxelFont : MonoBehaviour
         {
             GameObject space = new GameObject();
             space.transform.parent = transform;
-            space.transform.localScale = new Vector3(1, 1, 1);
+            space.transform.localScale = Vector3.one;
             return space;
         }
         GameObject child = Instantiate(Resources.Load<GameObject>(letter.resource), transform);
