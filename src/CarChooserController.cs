@@ -119,7 +119,7 @@ public class CarChooserController : MonoBehaviour
             {
                 RaycastHit hit;
                 Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-                if (Physics.Raycast(ray, out hit, 100f, 1 << 13))
+                if (Physics.Raycast(ray, out hit, 100f, 1 << Scroller.SELECT_LAYER))
                 {
                     Debug.Log("Click selection: " + hit.collider.gameObject.name);
                     Selected(hit.collider.gameObject.name);
@@ -251,7 +251,7 @@ public class CarChooserController : MonoBehaviour
                     1.5f,
                     carSize.z);
             selector.name = "SELECT-" + i;
-            selector.layer = 13;
+            selector.layer = Scroller.SELECT_LAYER;
             
 
             // Create names

@@ -7,7 +7,7 @@ public class Scroller : MonoBehaviour
     private const float GLIDE_SPEED = 8.0f;
     private const float DRAG_SPEED = 0.01f;
     private const float TAP_DISTANCE = 20.0f;
-    private const int SELECT_LAYER = 13;
+    public const int SELECT_LAYER = 13;
 
     public Action<string> selectAction;
     public Action<int> highlightAction;
