@@ -36,7 +36,7 @@ public class PlaceCarsScript : MonoBehaviour
 				GameObject instance = Instantiate(model, new Vector3(), Quaternion.identity);
 				NonPlayerCar npi = instance.GetComponent<NonPlayerCar>();
 				
-				instance.transform.parent = gameObject.transform.parent.gameObject.transform;
+				instance.transform.parent = gameObject.transform.parent;
 				
 				var length = instance.GetComponent<Renderer>().bounds.size.z;
 				float postFixedLength = Constants.GetBoundsOfTree(instance).size.z;
